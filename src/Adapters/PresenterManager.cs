@@ -28,6 +28,27 @@ namespace ConnectionSettings.Infrastructure.Adapters
         private readonly IEventHandler _eventHandler;
         private readonly IApplyConnectionSettingsService _applyConnectionSettingsService;
 
+        /// <summary>
+        /// Runs on the synchronization context that is current now, the UI one, because the
+        /// presenters it creates capture it.
+        /// </summary>
+        public PresenterManager(
+            IAgent<Exception> errorHandler,
+            IAgent<LogMessage> logAgent,
+            IEventHandler eventHandler,
+            IApplyConnectionSettingsService applyConnectionSettingsService)
+            : base(errorHandler, TaskScheduler.FromCurrentSynchronizationContext(), logAgent)
+        {
+            _errorHandler = errorHandler;
+            _logAgent = logAgent;
+            _eventHandler = eventHandler;
+            _applyConnectionSettingsService = applyConnectionSettingsService;
+            RegisterHandler<AddNewPresenter>(Handle);
+            RegisterHandler<Reset>(Handle);
+            RegisterAskHandler<GetPresenterByComponentUId, EditorPresenter>(Handle);
+            RegisterAskHandler<GetPresentersByConnectionSettings, EditorPresenter>(Handle);
+        }
+
         private void Handle(AddNewPresenter c)
         {
             var presenter = new EditorPresenter(

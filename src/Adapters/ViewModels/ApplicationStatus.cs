@@ -1,0 +1,8 @@
+namespace ConnectionSettings.Infrastructure.Adapters.ViewModels;
+
+public enum ApplicationStatus
+{
+    Default,
+    Running,
+    NotRunning
+}

@@ -1,0 +1,9 @@
+namespace ConnectionSettings.Application;
+
+public enum ConnectionStatus
+{
+    NotConnected,
+    Pending,
+    Connected,
+    ConnectionError
+}
