@@ -67,7 +67,7 @@ public sealed class JobTests
         await TestHost.Eventually(() => window.GetVisualDescendants().OfType<NotificationCard>().Any());
         // The XAML's FallbackValue=? of the edit commands is reported before the behaviors attach;
         // the commands do bind, as the Enter test shows.
-        Assert.Empty(log.Errors.Where(error => !error.Contains("FallbackValue")));
+        Assert.DoesNotContain(log.Errors, error => !error.Contains("FallbackValue"));
         await Assert.ThrowsAsync<InvalidOperationException>(() => host.Plugin.DocumentFactory.CreateDocument(Guid.NewGuid()));
         window.Close();
         Logger.Sink = null;
