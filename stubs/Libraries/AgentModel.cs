@@ -60,7 +60,7 @@ namespace AgentModel
             Func<T, Task<object?>> handleAsk,
             Func<Exception, Task> onError,
             Func<LogMessage, Task> log,
-            TaskScheduler scheduler) : IReplyAgent<T>, IAgent
+            TaskScheduler scheduler) : IReplyAgent<T>
         {
             private readonly object _gate = new();
             private Task _tail = Task.CompletedTask;
@@ -83,8 +83,6 @@ namespace AgentModel
                 });
                 return Task.CompletedTask;
             }
-
-            Task IAgent.Send(object message) => Send((T)message);
 
             public Task<TResult> Ask<TResult>(T message)
             {
