@@ -95,10 +95,8 @@ public sealed class RuleTests
     {
         using var host = new TestHost();
         var presenter = await host.Open("127.0.0.1", "8383");
-        var otherPort = JobTests.Connected();
-        otherPort = new DeviceConnectedEvent { IpAddress = "127.0.0.1", Port = "8384", DeviceName = otherPort.DeviceName };
 
-        await host.Deliver(otherPort);
+        await host.Deliver(new DeviceConnectedEvent { IpAddress = "127.0.0.1", Port = "8384", DeviceName = "PLC-1" });
         await host.Deliver(new StartPollingFailedEvent { IpAddress = "127.0.0.1", Port = "8383" });
 
         await TestHost.Eventually(() => presenter.ViewModel.ConnectionStatus == ConnectionStatus.ConnectionError);
