@@ -34,7 +34,7 @@ namespace ConnectionSettings.Infrastructure
         {
             Option<string> optionFilePath = _savedSettings.GetValueOrDefault(c.ConnectionSettingsComponentUId).AsOption();
             return optionFilePath.Match(
-                filePath => ReadAndDeserializeSettingsAsync(filePath).AsOption().Match(
+                async filePath => (await ReadAndDeserializeSettingsAsync(filePath)).AsOption().Match(
                     settings => new DeserializeResult(settings.Login, settings.Password,
                         settings.IpAddress, settings.Port),
                     () => throw new InvalidOperationException()),

@@ -58,7 +58,7 @@ public sealed class PresenterManager(
         _presenters.GetValueOrDefault(c.ProjectComponentUId);
 
     private EditorPresenter? Handle(GetPresentersByConnectionSettings c) =>
-        _presenters.Values.SingleOrDefault(presenter =>
+        _presenters.Values.FirstOrDefault(presenter =>
             string.Equals(c.Login, presenter.ViewModel.Login, StringComparison.CurrentCulture) &&
             string.Equals(c.Password, presenter.ViewModel.Password, StringComparison.CurrentCulture) &&
             string.Equals(c.IpAddress, presenter.ViewModel.IpAddress, StringComparison.CurrentCulture) &&

@@ -81,11 +81,11 @@ namespace ConnectionSettings.Infrastructure.Adapters
 
         /// <summary>
         /// Matches all four values with a case-sensitive comparison under the current culture.
-        /// SingleOrDefault gives null when nothing matches and throws if two tabs hold identical
+        /// FirstOrDefault gives null when nothing matches and the first tab if two hold identical
         /// settings.
         /// </summary>
         private EditorPresenter Handle(GetPresentersByConnectionSettings c) =>
-            _presenters.Values.SingleOrDefault(presenter => 
+            _presenters.Values.FirstOrDefault(presenter => 
                 string.Equals(c.Login, presenter.ViewModel.Login, StringComparison.CurrentCulture)
                 && string.Equals(c.Password, presenter.ViewModel.Password, StringComparison.CurrentCulture)
                 && string.Equals(c.IpAddress, presenter.ViewModel.IpAddress, StringComparison.CurrentCulture)

@@ -188,6 +188,15 @@ public sealed class JobTests
             viewModel.ConnectedDeviceFirmwareVersion));
         Assert.Equal((true, true, ApplicationStatus.NotRunning), (viewModel.AutoRun, viewModel.IsAutoRunEnabled, viewModel.ApplicationStatus));
         Assert.Equal(NotificationType.Success, host.Notifications[0].Type);
+
+        // A second tab with the same address and port: the event still reaches a tab.
+        Assert.IsType<SuccessfulResult>(await host.Command(new OpenComponentFromFileCommand
+        {
+            ComponentUId = Guid.NewGuid(), FileNames = [host.File], Header = host.Header
+        }));
+        await host.Deliver(Connected());
+        await TestHost.Eventually(() => host.Notifications.Count == 2);
+        Assert.Empty(host.Errors);
     }
 
     [AvaloniaFact]
