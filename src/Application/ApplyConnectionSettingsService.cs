@@ -52,7 +52,7 @@ internal sealed class ApplyConnectionSettingsService(IEventHandler eventHandler)
         await presenter.Send(new UpdateConnectionSettingsErrors(ipAddressError, portError));
         await presenter.Send(new ResetDeviceInformation());
         await presenter.Send(ShowNotification.AsFailure(
-            Resources.ConnectionСannotBeEstablished,
+            Resources.ConnectionCannotBeEstablished,
             string.Join(" ", new[] { ipAddressError, portError }.OfType<string>())));
     }
 

@@ -40,7 +40,7 @@ internal sealed class UpdateDeviceInformationService : BaseReplyAgent<object>
         Update(ev,
             new ResetDeviceInformation(),
             new UpdateConnectionStatus(false, ConnectionStatus.ConnectionError, null),
-            ShowNotification.AsFailure(Resources.ConnectionСannotBeEstablished, ev.ErrorMessage));
+            ShowNotification.AsFailure(Resources.ConnectionCannotBeEstablished, ev.ErrorMessage));
 
     private async Task Update(DeviceConnectionEvent ev, params IEditorPresenterMessage[] messages)
     {

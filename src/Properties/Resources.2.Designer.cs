@@ -149,9 +149,9 @@ namespace ConnectionSettings.Infrastructure.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Соединение не может быть установлено..
         /// </summary>
-        public static string ConnectionСannotBeEstablished {
+        public static string ConnectionCannotBeEstablished {
             get {
-                return ResourceManager.GetString("ConnectionСannotBeEstablished", resourceCulture);
+                return ResourceManager.GetString("ConnectionCannotBeEstablished", resourceCulture);
             }
         }
         

@@ -111,9 +111,9 @@ namespace ConnectionSettings.Infrastructure.Properties {
             }
         }
         
-        public static string ConnectionСannotBeEstablished {
+        public static string ConnectionCannotBeEstablished {
             get {
-                return ResourceManager.GetString("ConnectionСannotBeEstablished", resourceCulture);
+                return ResourceManager.GetString("ConnectionCannotBeEstablished", resourceCulture);
             }
         }
         

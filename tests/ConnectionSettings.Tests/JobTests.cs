@@ -165,7 +165,7 @@ public sealed class JobTests
 
         await TestHost.Eventually(() => host.Notifications.Count == 1);
         var notification = host.Notifications[0];
-        Assert.Equal((NotificationType.Error, Resources.ConnectionСannotBeEstablished, Resources.InvalidPort),
+        Assert.Equal((NotificationType.Error, Resources.ConnectionCannotBeEstablished, Resources.InvalidPort),
             (notification.Type, notification.Title, notification.Message));
         Assert.Empty(host.Events);
         Assert.Equal(ConnectionStatus.NotConnected, presenter.ViewModel.ConnectionStatus);
@@ -233,7 +233,7 @@ public sealed class JobTests
         Assert.Equal(ConnectionStatus.ConnectionError, presenter.ViewModel.ConnectionStatus);
         Assert.Equal(Constants.UnsetDeviceInformation, presenter.ViewModel.ConnectedDeviceName);
         var notification = host.Notifications[1];
-        Assert.Equal((NotificationType.Error, Resources.ConnectionСannotBeEstablished, "refused"),
+        Assert.Equal((NotificationType.Error, Resources.ConnectionCannotBeEstablished, "refused"),
             (notification.Type, notification.Title, notification.Message));
     }
 
