@@ -17,7 +17,7 @@ using EditorModule.MessageSystem;
 
 namespace ConnectionSettings.Tests;
 
-/// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+/// <summary>The validation, status display and error paths that the workflows rest on.</summary>
 public sealed class RuleTests
 {
     [AvaloniaTheory]
@@ -48,7 +48,7 @@ public sealed class RuleTests
         });
 
         Assert.IsType<SystemErrorResult>(answer);
-        Assert.Equal("{\"IpAddress\":\"\",\"Port\":\"\"}", JobTests.Compact(File.ReadAllText(host.File)));
+        Assert.Equal("{\"IpAddress\":\"\",\"Port\":\"\"}", WorkflowTests.Compact(File.ReadAllText(host.File)));
         Assert.Equal("", (await host.Document()).ViewModel.IpAddress);
     }
 

@@ -14,8 +14,8 @@ using EditorModule.MessageSystem;
 
 namespace ConnectionSettings.Tests;
 
-/// <summary>One test a job, driven as the host drives the plug-in.</summary>
-public sealed class JobTests
+/// <summary>Each workflow of the tab, driven as the host drives the plug-in.</summary>
+public sealed class WorkflowTests
 {
     [AvaloniaFact]
     public async Task New_writes_an_empty_settings_file_and_opens_an_empty_tab()
